@@ -70,9 +70,7 @@ public class List
         sql += ") data where number between " + start + " and " + end + ";";
 
         sql += "select d.id from document d left join Template01 t on d.id = t.id where d.RegionId='" + ConfigurationManager.ConnectionStrings["RegionId"].ConnectionString + "' and d.statusid=9 and d.deptid in(select id from dbo.getAllDepartment(" + DeptId + ")) ";
-        // This test is ChannelId > 1 while the paged query uses != 1, so for ChannelId 0 or
-        // negative the page is filtered by channel but the count is not.
-        if (ChannelId > 1)
+        if (ChannelId != 1)
         {
             sql += " and d.chanid in(select id from dbo.getChannelFlags(" + ChannelId + "))";
         } 
