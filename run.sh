@@ -16,7 +16,7 @@ setup() {
     fi
     local version
     version=$(pg_lsclusters -h | awk 'NR == 1 { print $1 }')
-    pg_ctlcluster "$version" main start 2> /dev/null || true
+    pg_ctlcluster "$version" main start > /dev/null 2>&1 || true
     until runuser -u postgres -- pg_isready -q; do sleep 1; done
     runuser -u postgres -- psql -q -c "alter user postgres password 'postgres'"
 }
@@ -39,9 +39,9 @@ standin() {
 
 stop() {
     [ -n "${pids:-}" ] && kill $pids 2> /dev/null || true
-    [ -f /tmp/backend-nginx.pid ] && nginx -p "$PWD/site" -c "$PWD/nginx.conf" -s stop 2> /dev/null || true
 }
 trap stop EXIT
+trap exit INT TERM
 
 case "${1:-}" in
     test)
@@ -55,7 +55,13 @@ case "${1:-}" in
         setup
         database backend
         standin 1433 backend
-        echo "start: not there yet"
+        dotnet build src -nologo -v q
+        fastcgi-mono-server4 /applications=/:"$PWD/site" /socket=tcp:127.0.0.1:9000 &
+        pids="$pids $!"
+        echo "Serving http://127.0.0.1:8080/Search.aspx (Ctrl+C stops)"
+        nginx -p "$PWD" -c nginx.conf &
+        pids="$pids $!"
+        wait
         ;;
     *)
         echo "usage: $0 test|start" >&2
