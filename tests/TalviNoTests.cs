@@ -4,6 +4,24 @@ using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
+// The pager needs no database, so it stands apart from the tests that write rows.
+public class TurnPageContentTests
+{
+    [Fact]
+    public void GetTurnPageContentClampsPreviousAndNext()
+    {
+        string first = new TalviNo.Database().GetTurnPageContent(10, 1, 25);
+        Assert.Contains("总计25条 每页10条 共3页 当前第1页", first);
+        Assert.Contains("turnPage(1);'>上页", first);
+        Assert.Contains("turnPage(2);'>下页", first);
+        string last = new TalviNo.Database().GetTurnPageContent(10, 9, 25);
+        Assert.Contains("当前第3页", last);
+        Assert.Contains("turnPage(2);'>上页", last);
+        Assert.Contains("turnPage(3);'>下页", last);
+        Assert.Contains("turnPage(3);'>尾页", last);
+    }
+}
+
 public class TalviNoTests
 {
     readonly TalviNo.Database database = new TalviNo.Database();
@@ -11,20 +29,6 @@ public class TalviNoTests
     public TalviNoTests()
     {
         Site.Rows("insert into department (id, fatherId, Name, depth) values (1, 0, 'a', 1), (2, 1, 'b', 2), (3, 1, 'c', 2), (4, 0, 'd', 1), (5, 4, 'e', 2)");
-    }
-
-    [Fact]
-    public void GetTurnPageContentClampsPreviousAndNext()
-    {
-        string first = database.GetTurnPageContent(10, 1, 25);
-        Assert.Contains("总计25条 每页10条 共3页 当前第1页", first);
-        Assert.Contains("turnPage(1);'>上页", first);
-        Assert.Contains("turnPage(2);'>下页", first);
-        string last = database.GetTurnPageContent(10, 9, 25);
-        Assert.Contains("当前第3页", last);
-        Assert.Contains("turnPage(2);'>上页", last);
-        Assert.Contains("turnPage(3);'>下页", last);
-        Assert.Contains("turnPage(3);'>尾页", last);
     }
 
     [Fact]
