@@ -148,12 +148,15 @@ public class List
             string organ = GetKeys(row["deptid"].ToString().Trim(),row["ChanName"].ToString().Trim(),ref keywords);
             try
             {
+                // The date is parsed before anything is appended, so a row without a valid date is
+                // written once, by the catch below.
+                string date = Convert.ToDateTime(row["pubtime"].ToString()).ToString("yyyy-MM-dd");
                 xml += "<record id=\"" + HttpContext.Current.Server.HtmlEncode(row["id"].ToString().Trim()) + "\">";
                 xml += "<title>" + HttpContext.Current.Server.HtmlEncode(row["title"].ToString().Trim()) + "</title>";
                 xml += "<askCode>" + HttpContext.Current.Server.HtmlEncode(row["Field6"].ToString().Trim()) + "</askCode>";
                 xml += "<column>" + HttpContext.Current.Server.HtmlEncode(row["ChanName"].ToString().Trim()) + "</column>";
                 xml += "<organ>" + HttpContext.Current.Server.HtmlEncode(organ) + "</organ>";
-                xml += "<date>" + HttpContext.Current.Server.HtmlEncode(Convert.ToDateTime(row["pubtime"].ToString()).ToString("yyyy-MM-dd")) + "</date>";
+                xml += "<date>" + HttpContext.Current.Server.HtmlEncode(date) + "</date>";
                 xml += "<fileCode>" + HttpContext.Current.Server.HtmlEncode(row["code"].ToString().Trim()) + "</fileCode>";
                 xml += "<key>" + HttpContext.Current.Server.HtmlEncode(keywords) + "</key>";
                 xml += "</record>";

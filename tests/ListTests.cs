@@ -43,10 +43,12 @@ public class ListTests
         Site.Rows(Departments + "insert into document (id, title, times, pubtime, keywords, deptId, chanid, chanName, Field6, RegionId, statusid) values"
             + " (1, 'a<b', '2022-02-02', '2020-01-03', 'k1,k2,k3,k4,k5,k6', 3, 10, '通知', 'F1', 'R1', 9),"
             + " (2, 'six', '1949-01-01', '2020-01-02', 'k', 7, 10, '通知', 'F2', 'R1', 9),"
-            + " (3, 'other', null, '2020-01-01', 'x', 7, 10, '其他', 'F3', 'R1', 9);"
+            + " (3, 'other', null, '2020-01-01', 'x', 7, 10, '其他', 'F3', 'R1', 9),"
+            + " (4, 'undated', null, null, 'y', 8, 10, '其他', 'F4', 'R1', 9);"
             + "insert into Template01 (id, Field4, field5) values (1, '', 'C1')");
         string xml = new List().GenerationXML(new List().getList(1, 1, 0).Tables[0]);
         Assert.Equal("<xml id=\"xmlTouchContent\"><root>"
+            + "<record id=\"4\"><title>undated</title><askCode>F4</askCode><column>其他</column><organ>Other</organ><date></date><fileCode></fileCode><key>y</key></record>"
             + "<record id=\"1\"><title>a&lt;b</title><askCode>F1</askCode><column>通知</column><organ>Top</organ><date>2022-02-02</date><fileCode>C1</fileCode><key>k1,k2,k3,k4,k5</key></record>"
             + "<record id=\"2\"><title>six</title><askCode>F2</askCode><column>通知</column><organ>Six</organ><date>2020-01-02</date><fileCode></fileCode><key></key></record>"
             + "<record id=\"3\"><title>other</title><askCode>F3</askCode><column>其他</column><organ>Six</organ><date>2020-01-01</date><fileCode></fileCode><key>x</key></record>"
