@@ -111,9 +111,10 @@ public class Channel
 		{
 			idlist = dt.Rows[0]["ChanNelId"].ToString().Trim();//得到channeid
 			// The stored id list is '|'-separated with a leading separator; both are turned into a
-			// comma list for the IN clause.
+			// comma list for the IN clause. An empty list stays empty.
 			idlist = idlist.Replace('|',',');
-			idlist = idlist.Substring(1);
+			if(idlist.Length > 0)
+				idlist = idlist.Substring(1);
 		}
 		dt = new DataTable();
 		// With no channel list found, no second query is run and the empty table is returned.
