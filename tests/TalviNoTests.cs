@@ -124,6 +124,15 @@ public class TalviNoTests
     }
 
     [Fact]
+    public void FailedStatementsGiveTheirConnectionBack()
+    {
+        string one = Site.Connection + ";Max Pool Size=1;Connect Timeout=3";
+        Assert.ThrowsAny<SqlException>(() => database.SqlExecuteNonQuery(one, "update nothing set a = 1"));
+        Assert.Contains("does not exist", database.SqlExecuteProcedure(one, "sp_Missing", null));
+        Assert.Equal(5, database.SqlExecuteNonQuery(one, "update department set depth = depth"));
+    }
+
+    [Fact]
     public void DataBaseReadsThroughTheConnectionSetting()
     {
         Site.Request("");

@@ -26,18 +26,25 @@ namespace TalviNo
 		public int SqlExecuteNonQuery(string connectionString, string sql)
 		{
 			// The caller supplies the whole statement text; nothing here adds parameters, so any
-			// user text must already be escaped. The connection is closed only when the command
-			// succeeds.
+			// user text must already be escaped. The connection is closed whether or not the
+			// command succeeds.
 			SqlConnection sqlConnection	= new SqlConnection(connectionString);
 			SqlCommand sqlCommand		= sqlConnection.CreateCommand();
 
 			sqlCommand.CommandText = sql;
 
-			sqlConnection.Open();
-			int result = sqlCommand.ExecuteNonQuery();
-			sqlCommand.Dispose();
-			sqlConnection.Close();
-			sqlConnection.Dispose();
+			int result;
+			try
+			{
+				sqlConnection.Open();
+				result = sqlCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				sqlCommand.Dispose();
+				sqlConnection.Close();
+				sqlConnection.Dispose();
+			}
 
 			return result;
 		}
@@ -50,11 +57,12 @@ namespace TalviNo
 		/// <returns>错误</returns>
 		public string SqlExecuteProcedure(string connectionString, string procedureName, SqlParameter[] parameters)
 		{
-			// Any failure is reported as the exception message instead of a throw; an empty string
-			// means the procedure ran.
+			// Any failure is reported as the exception message instead of a throw, after the
+			// connection is closed; an empty string means the procedure ran.
+			SqlConnection sqlConnection = null;
 			try
 			{
-				SqlConnection sqlConnection	= new SqlConnection(connectionString);
+				sqlConnection = new SqlConnection(connectionString);
 				SqlCommand sqlCommand = sqlConnection.CreateCommand();
 				
 				sqlCommand.CommandText = procedureName;
@@ -77,6 +85,8 @@ namespace TalviNo
 			}
 			catch(Exception e)
 			{
+				if(sqlConnection != null)
+					sqlConnection.Dispose();
 				return e.Message;
 			}
 		}
@@ -245,11 +255,18 @@ namespace TalviNo
 
 			oleDbCommand.CommandText = sql;
 
-			oleDbConnection.Open();
-			int result = oleDbCommand.ExecuteNonQuery();
-			oleDbCommand.Dispose();
-			oleDbConnection.Close();
-			oleDbConnection.Dispose();
+			int result;
+			try
+			{
+				oleDbConnection.Open();
+				result = oleDbCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				oleDbCommand.Dispose();
+				oleDbConnection.Close();
+				oleDbConnection.Dispose();
+			}
 
 			return result;
 		}
@@ -262,10 +279,12 @@ namespace TalviNo
 		/// <returns>错误</returns>
 		public string OleDbExecuteProcedure(string connectionString, string procedureName, OleDbParameter[] parameters)
 		{
-			// Errors are returned as the message text; an empty string means success.
+			// Errors are returned as the message text, after the connection is closed; an empty
+			// string means success.
+			OleDbConnection oleDbConnection = null;
 			try
 			{
-				OleDbConnection oleDbConnection	= new OleDbConnection(connectionString);
+				oleDbConnection = new OleDbConnection(connectionString);
 				OleDbCommand oleDbCommand = oleDbConnection.CreateCommand();
 				
 				oleDbCommand.CommandText = procedureName;
@@ -285,6 +304,8 @@ namespace TalviNo
 			}
 			catch(Exception e)
 			{
+				if(oleDbConnection != null)
+					oleDbConnection.Dispose();
 				return e.Message;
 			}
 		}
