@@ -87,6 +87,9 @@ public class TalviNoTests
         Assert.Equal(4, info.Dt.Rows[1]["id"]);
         Assert.Contains("当前第2页", info.TurnPageContent);
 
+        Site.Request("page=abc");
+        Assert.Equal(1, database.SqlTurnPage(Site.Connection, "select id from department order by id", 2).Page);
+
         info = database.SqlTurnPage(Site.Connection, "select id from department order by id", 2, 7);
         Assert.Equal(3, info.Page);
         Assert.Equal(5, Assert.Single(info.Dt.Rows.Cast<DataRow>())["id"]);

@@ -147,9 +147,9 @@ namespace TalviNo
 			//1. 指定当前页
 			int page = 1;
 			// The page number comes from the "page" query or form value; text that is not a number
-			// makes Convert.ToInt32 throw.
+			// gives 0, which is clamped to the first page below.
 			if(HttpContext.Current.Request["page"] != null && HttpContext.Current.Request["page"] != "")
-				page = Convert.ToInt32(HttpContext.Current.Request["page"]);
+				int.TryParse(HttpContext.Current.Request["page"], out page);
 
 			//2. 数据库操作
 			DataTable dt = new DataTable();
@@ -361,7 +361,7 @@ namespace TalviNo
 			//1. 指定当前页
 			int page = 0;
 			if(HttpContext.Current.Request["page"] != null && HttpContext.Current.Request["page"] != "")
-				page = Convert.ToInt32(HttpContext.Current.Request["page"]);
+				int.TryParse(HttpContext.Current.Request["page"], out page);
 
 			//2. 数据库操作
 			DataTable dt = new DataTable();
