@@ -603,12 +603,13 @@ namespace TalviNo
             System.Data.SqlClient.SqlParameter[] cmdParams = null;
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(strSql, conn);
             cmdParams = BuildParameters(strSql, paramsName, paramsValue);
-            // Null slots in the array, left by null values, are still passed to Parameters.Add.
+            // Null slots in the array, left by null values, are skipped.
             if (cmdParams != null && cmdParams.Length > 0)
             {
                 foreach (System.Data.SqlClient.SqlParameter par in cmdParams)
                 {
-                    cmd.Parameters.Add(par);
+                    if (par != null)
+                        cmd.Parameters.Add(par);
                 }
             }
             return cmd;
