@@ -12,7 +12,7 @@ public class CommonClass
 	/// 处理数据库敏感参数
 	/// </summary>
 	/// <param name="content">要处理的字符串</param>
-	/// <param name="level">处理级别，1:1 2:2 3:3 4:4</param>
+	/// <param name="level">处理级别，1:单引号转义 2:换行转&lt;BR&gt; 3:去掉换行 4:单引号转义并去掉换行</param>
 	/// <returns>处理后的字符串</returns>	
 	public static string ReplaceSpecialChar(string content,int level)
 	{
