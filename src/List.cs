@@ -16,8 +16,7 @@ public class List
     public string getCurrentTime(string id, string pubtime)
     {
         DataSet ds = new DataSet();
-        string realTime = "";
-        realTime = pubtime;
+        string realTime = pubtime;
         try
         {
             // An unparseable pubtime is returned unchanged instead of failing.
@@ -131,11 +130,11 @@ public class List
                 {
                     if (keywords == "")
                     {
-                        keywords = strs[i].ToString();
+                        keywords = strs[i];
                     }
                     else
                     {
-                        keywords += "," + strs[i].ToString();
+                        keywords += "," + strs[i];
                     }
                 }
             }

@@ -530,7 +530,7 @@ namespace TalviNo
             catch(Exception e)
             {
                 result = -1;
-                throw new Exception(e.Message.ToString());
+                throw new Exception(e.Message);
             }
             finally
             {
