@@ -168,9 +168,9 @@ public class Channel
 	/// The menu holds only the channels listed for the department's matching user, rooted at level
 	/// 3.
 	/// </summary>
-	public string GetUnitChannel(string detpid)
+	public string GetUnitChannel(string deptid)
 	{
-		 DataTable dt=GetAllChannel(detpid);
+		 DataTable dt=GetAllChannel(deptid);
 		 string strresult;
 		 string str;
 		 string strbig;
@@ -184,10 +184,10 @@ public class Channel
 			DataRow[] ChannelRow = dt.Select("[Level]=3");
 			for(int i=0;i<ChannelRow.Length;i++)
 			{
-				string str_childs = getChildColumn_zfxxgk_leftBottom1(dt,Convert.ToInt32(ChannelRow[i]["id"].ToString().Trim()),detpid);
+				string str_childs = getChildColumn_zfxxgk_leftBottom1(dt,Convert.ToInt32(ChannelRow[i]["id"].ToString().Trim()),deptid);
 				str = ChannelRow[i]["name"].ToString();
 				strid = ChannelRow[i]["id"].ToString();
-				str = "<a href=\"index.aspx?gpiid="+strid+"&dept="+detpid+"\">"+str+"</a>";
+				str = "<a href=\"index.aspx?gpiid="+strid+"&dept="+deptid+"\">"+str+"</a>";
 				if(str_childs != "")
 				{
 					strbig = "<span style=\"cursor:pointer;\" onclick=\"showChilds_zfxxgk(this);\"><img src=\"../images/A.jpg\" alt=\"\" /></span> ";

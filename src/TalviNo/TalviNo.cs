@@ -153,10 +153,10 @@ namespace TalviNo
 
 			//2. 数据库操作
 			DataTable dt = new DataTable();
-			SqlDataAdapter dataAdpter = new SqlDataAdapter(sql, connectionString);
+			SqlDataAdapter dataAdapter = new SqlDataAdapter(sql, connectionString);
 			// The full result is loaded into memory and paged here, so cost grows with the whole
 			// query, not one page.
-			dataAdpter.Fill(dt);
+			dataAdapter.Fill(dt);
 			// An empty result returns early with Page and PageCount at 0 and TurnPageContent left
 			// empty.
 			if(dt.Rows.Count == 0)
@@ -211,8 +211,8 @@ namespace TalviNo
 
 			//2. 数据库操作
 			DataTable dt = new DataTable();
-			SqlDataAdapter dataAdpter = new SqlDataAdapter(sql, connectionString);
-			dataAdpter.Fill(dt);
+			SqlDataAdapter dataAdapter = new SqlDataAdapter(sql, connectionString);
+			dataAdapter.Fill(dt);
 			if(dt.Rows.Count == 0)
 			{
 				result.Error = "未找到数据！";
@@ -365,8 +365,8 @@ namespace TalviNo
 
 			//2. 数据库操作
 			DataTable dt = new DataTable();
-			OleDbDataAdapter dataAdpter = new OleDbDataAdapter(sql, connectionString);
-			dataAdpter.Fill(dt);
+			OleDbDataAdapter dataAdapter = new OleDbDataAdapter(sql, connectionString);
+			dataAdapter.Fill(dt);
 			if(dt.Rows.Count == 0)
 			{
 				result.Error = "未找到数据！";
@@ -411,8 +411,8 @@ namespace TalviNo
 
 			//2. 数据库操作
 			DataTable dt = new DataTable();
-			OleDbDataAdapter dataAdpter = new OleDbDataAdapter(sql, connectionString);
-			dataAdpter.Fill(dt);
+			OleDbDataAdapter dataAdapter = new OleDbDataAdapter(sql, connectionString);
+			dataAdapter.Fill(dt);
 			if(dt.Rows.Count == 0)
 			{
 				result.Error = "未找到数据！";
@@ -647,8 +647,8 @@ namespace TalviNo
                 {
                     cmd.Parameters.Add(par);
                 }
-                System.Data.SqlClient.SqlDataAdapter apter = new System.Data.SqlClient.SqlDataAdapter(cmd);
-                apter.Fill(ds);
+                System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(cmd);
+                adapter.Fill(ds);
                 // The first result set from the procedure is dropped; the callers get the rest.
                 ds.Tables.RemoveAt(0);
 
